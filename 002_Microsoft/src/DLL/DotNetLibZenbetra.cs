@@ -1,6 +1,6 @@
 using DotNetMailer;
-using DLL.VetraSkalappAPI;
-using DLL.EETRoutines;
+using VetraSkalappAPI;
+using EETRoutines;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,7 +110,7 @@ namespace DLL
         public static string SendMail(bool testLog, string server, int serverPort, bool defaultCredentials, int enableSSL, string userName, string userPassword, string fromEmail, string fromName, string replyToEmail
                                         , string toList, string toCCList, string toBCCList, string subject, string body
                                         , string attachedFiles, string attachedFolderFilesZip, string attachedFolderFilesZipPassword
-                                        , bool requestDeliveryNotification, bool requestReadReceipt, int serverTimeout)
+                                        , bool requestDeliveryNotification, bool requestReadReceipt, int serverTimeout = 0)
         {
             // With testLog on, the inputs are logged as a quoted, bracketed list with both
             // passwords masked. It is built before the try so the catch can report it too.
@@ -431,7 +431,7 @@ namespace DLL
             mySPD.XSS = XSS;
             mySPD.XCS = XCS;
 
-            string spd = string.Format("SPD*1.0*ACC:{0}*AM:{1}*CC:{2}*MSG:{3}*XVS:{4}*XSS:{5}*AM:{6}XCS", ACC, AM, CC, MSG, XVS, XSS, XCS);
+            string spd = string.Format("SPD*1.0*ACC:{0}*AM:{1}*CC:{2}*MSG:{3}*XVS:{4}*XSS:{5}*XCS:{6}", ACC, AM, CC, MSG, XVS, XSS, XCS);
             return DotNetLibZenbetra.GenerateQRCode(spd, outputPNGFFileSize, outputPNGFilePath);
         }
         public static string GenerateQRCode(string textToConvert, int outputJPGFFileSize, string outputJPGFilePath)
