@@ -24,7 +24,7 @@ namespace DotNetMailerTestClient {
                 // non-numbers.
                 if (args.Length == 20) {
                     int port = 25; int.TryParse(args[2], out port);
-                    Console.WriteLine(DLL.DotNetLibZenbetra.SendMail(Convert.ToBoolean(args[1]), args[1], port, Convert.ToBoolean(args[3]), Convert.ToInt32(args[4]), args[5], args[6], args[7], args[8], args[9], args[10], args[11], args[12], args[13], args[14], args[15], args[16], args[17], Convert.ToBoolean(args[18]), Convert.ToBoolean(args[19])));
+                    Console.WriteLine(DLL.DotNetLibZenbetra.SendMail(false, args[1], port, Convert.ToBoolean(args[3]), Convert.ToInt32(args[4]), args[5], args[6], args[7], args[8], args[9], args[10], args[11], args[12], args[13], args[14], args[15], args[16], args[17], Convert.ToBoolean(args[18]), Convert.ToBoolean(args[19])));
                 } else Console.WriteLine("Expected 19 arguments!");
             } else if (args[0] == "-qr") {
                 if (args.Length == 4) {
