@@ -142,7 +142,7 @@ namespace DLL
             {
                 DotNetEmailAddress dotFrom = new DotNetEmailAddress(fromEmail, fromName);
                 //ReplyTo muze byt prazdny => pak da se do mailu From
-                DotNetEmailAddress dotReplyTo = new DotNetEmailAddress(replyToEmail, "");
+                DotNetEmailAddress dotReplyTo = new DotNetEmailAddress(string.IsNullOrEmpty(replyToEmail) ? fromEmail : replyToEmail, "");
 
                 List<DotNetEmailAddress> dotTo = getListOfEmails(toList);
                 List<DotNetEmailAddress> dotToCC = getListOfEmails(toCCList);
@@ -215,7 +215,7 @@ namespace DLL
                 if (!string.IsNullOrEmpty(myMail.AttachedFolderFilesZip))
                 {
                     //pokud je nakonci lomitko, tak ho odstran (jinak budes mit corner cases ve jmene zipu)
-                    if (myMail.AttachedFolderFilesZip.LastIndexOf("\\") == (myMail.AttachedFolderFilesZip.Length - 1))
+                    if (myMail.AttachedFolderFilesZip.LastIndexOf(Path.DirectorySeparatorChar) == (myMail.AttachedFolderFilesZip.Length - 1))
                         myMail.AttachedFolderFilesZip = myMail.AttachedFolderFilesZip.Substring(0, myMail.AttachedFolderFilesZip.Length - 1);
 
                     using (ZipFile zip = new ZipFile())
@@ -225,7 +225,7 @@ namespace DLL
 
                         // The file name is the folder's last segment plus a timestamp, e.g.
                         // C:\Data\Orders gives Orders_<stamp>.zip in the temp folder.
-                        zipFile = $"{Path.GetTempPath()}\\{(myMail.AttachedFolderFilesZip.Substring(myMail.AttachedFolderFilesZip.LastIndexOf("\\") + 1))}_{(DateTime.Now.ToString("yyMMhhmmssff"))}.zip";
+                        zipFile = $"{Path.GetTempPath()}{Path.DirectorySeparatorChar}{(myMail.AttachedFolderFilesZip.Substring(myMail.AttachedFolderFilesZip.LastIndexOf(Path.DirectorySeparatorChar) + 1))}_{(DateTime.Now.ToString("yyMMhhmmssff"))}.zip";
 
                         zip.AddDirectory(myMail.AttachedFolderFilesZip);
 

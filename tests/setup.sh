@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Test set-up on this machine, run as root by .ci/run (and once by hand before `dotnet test`):
+# a test CA that the system (and so Mono) trusts, and a certificate for localhost / 127.0.0.1
+# signed by it, for the TLS servers that the tests start. Files in /var/lib/zenbetra-tests.
+set -euo pipefail
+D=/var/lib/zenbetra-tests
+mkdir -p "$D"
+cd "$D"
+if [ ! -f server.crt ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -subj "/CN=Zenbetra Test CA"
+    openssl req -newkey rsa:2048 -nodes -keyout server.key -out server.csr -subj "/CN=localhost"
+    printf "subjectAltName=DNS:localhost,IP:127.0.0.1\n" > san.ext
+    openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out server.crt -days 3650 -extfile san.ext
+fi
+cp ca.crt /usr/local/share/ca-certificates/zenbetra-test-ca.crt
+update-ca-certificates
