@@ -14,3 +14,13 @@ if [ ! -f server.crt ]; then
 fi
 cp ca.crt /usr/local/share/ca-certificates/zenbetra-test-ca.crt
 update-ca-certificates
+
+# EET: the taxpayer's signing certificate with its key in CurrentUser\My (Mono's certmgr reads
+# only legacy PKCS#12), and the stand-in service's own certificate as a .pfx.
+if [ ! -f eet-client.pfx ]; then
+    openssl req -newkey rsa:2048 -nodes -keyout eet-client.key -out eet-client.csr -subj "/CN=CZ00000019/O=Zenbetra Test"
+    openssl x509 -req -in eet-client.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out eet-client.crt -days 3650
+    openssl pkcs12 -export -legacy -in eet-client.crt -inkey eet-client.key -out eet-client.pfx -passout pass:test
+    openssl pkcs12 -export -legacy -in server.crt -inkey server.key -out server.pfx -passout pass:test
+fi
+certmgr -add -c -p test My eet-client.pfx
