@@ -24,3 +24,12 @@ if [ ! -f eet-client.pfx ]; then
     openssl pkcs12 -export -legacy -in server.crt -inkey server.key -out server.pfx -passout pass:test
 fi
 certmgr -add -c -p test My eet-client.pfx
+
+# Firebird for 003: the server from Debian's packages, started here (there is no systemd), and a
+# folder for the tests' databases that the user firebird can write to.
+if ! pgrep -x firebird >/dev/null; then
+    su -s /bin/sh firebird -c "/usr/sbin/fbguard -daemon -forever"
+    for i in $(seq 1 50); do (echo > /dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 0.2; done
+fi
+mkdir -p "$D/db"
+chown firebird:firebird "$D/db"
