@@ -16,9 +16,12 @@ cp ca.crt /usr/local/share/ca-certificates/zenbetra-test-ca.crt
 update-ca-certificates
 
 # EET: the taxpayer's signing certificate with its key in CurrentUser\My (Mono's certmgr reads
-# only legacy PKCS#12), and the stand-in service's own certificate as a .pfx.
+# only legacy PKCS#12), and the stand-in service's own certificate as a .pfx. The key is made by
+# Mono: its BTLS certificates take no OpenSSL-made private key from the store.
 if [ ! -f eet-client.pfx ]; then
-    openssl req -newkey rsa:2048 -nodes -keyout eet-client.key -out eet-client.csr -subj "/CN=CZ00000019/O=Zenbetra Test"
+    csharp -r:Mono.Security -e 'System.IO.File.WriteAllBytes("eet-client.der", Mono.Security.Cryptography.PKCS8.PrivateKeyInfo.Encode(new System.Security.Cryptography.RSACryptoServiceProvider(2048)));'
+    openssl pkey -inform DER -in eet-client.der -out eet-client.key
+    openssl req -new -key eet-client.key -out eet-client.csr -subj "/CN=CZ00000019/O=Zenbetra Test"
     openssl x509 -req -in eet-client.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out eet-client.crt -days 3650
     openssl pkcs12 -export -legacy -in eet-client.crt -inkey eet-client.key -out eet-client.pfx -passout pass:test
     openssl pkcs12 -export -legacy -in server.crt -inkey server.key -out server.pfx -passout pass:test
