@@ -49,9 +49,7 @@ namespace DotNetLibZenbetra.Tests
         public List<JObject> Messages() =>
             Directory.GetFiles(folder, "*.json").OrderBy(f => f).Select(f => JObject.Parse(File.ReadAllText(f))).ToList();
 
-        public JObject Single() => Assert1(Messages());
-
-        private static JObject Assert1(List<JObject> messages) => messages.Count == 1 ? messages[0] : throw new InvalidOperationException(messages.Count + " messages arrived");
+        public JObject Single() => Messages().Single();
 
         public void Dispose()
         {
