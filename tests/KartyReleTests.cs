@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Text.RegularExpressions;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
@@ -210,6 +213,20 @@ namespace DotNetLibZenbetra.Tests
             Assert.Contains("INSERT INTO EZPROTOKOL(TEXT, DATUMACAS) VALUES('Zaznam pred chybou'", log);
             Assert.Contains($"'{new string('9', 30)}'", log);
             Assert.Empty(Rows("SELECT TEXT FROM EZPROTOKOL"));
+        }
+    }
+
+    public class KartyReleStartTests
+    {
+        [Fact]
+        public void TheStartWindowAndTheSettingsShipInTheBuild()
+        {
+            // App.xaml's StartupUri "MainWindow.xaml" is looked up as mainwindow.baml at the root.
+            using (var resources = new ResourceReader(typeof(Helper).Assembly.GetManifestResourceStream("ZenbetraKartyRele.g.resources")))
+                Assert.Contains("mainwindow.baml", resources.Cast<DictionaryEntry>().Select(entry => (string)entry.Key));
+            var config = ConfigurationManager.OpenExeConfiguration(typeof(Helper).Assembly.Location);
+            var settings = (ClientSettingsSection)config.GetSection("userSettings/Zenbetra.KartyRele.Properties.Settings");
+            Assert.Equal("C:\\Vaha\\Vaha.ini", settings.Settings.Get("VahaIniFile").Value.ValueXml.InnerText);
         }
     }
 }
