@@ -35,11 +35,7 @@ namespace DotNetLibZenbetra.Tests
 
             KartyReleSettings.Default.RelayPort = SmtpTestServer.FreePort();
             KartyReleSettings.Default.CardReaderPort = SmtpTestServer.FreePort();
-            device = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RelayDevice.exe")}\" {KartyReleSettings.Default.RelayPort} {KartyReleSettings.Default.CardReaderPort}")
-            {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            });
-            Assert.Equal("ready", device.StandardOutput.ReadLine());
+            device = Run.StandIn("RelayDevice.exe", $"{KartyReleSettings.Default.RelayPort} {KartyReleSettings.Default.CardReaderPort}");
             Helper._DBUpdateQueue.Clear();
             Helper._LogToFileErrors.Clear();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using Xunit;
 
 namespace DotNetLibZenbetra.Tests
 {
@@ -35,6 +36,20 @@ namespace DotNetLibZenbetra.Tests
                 process.WaitForExit();
                 return output;
             }
+        }
+
+        /// <summary>
+        /// Starts a stand-in the way a user does and waits until it says it is ready; its
+        /// standard input and output stay open for the test.
+        /// </summary>
+        public static Process StandIn(string exe, string args)
+        {
+            var process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args)
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            });
+            Assert.Equal("ready", process.StandardOutput.ReadLine());
+            return process;
         }
 
         public static string Client(string args, string workDir = null, string input = null) => Program("DotNetMailerTestClient.exe", args, workDir, input);

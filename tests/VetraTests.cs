@@ -24,11 +24,7 @@ namespace DotNetLibZenbetra.Tests
                 Record(1, 2, ", \"transactions\": [{\"weight\": 6, \"bank\": 1}, {\"weight\": 7, \"bank\": 2}]"),
                 Record(2, 3, ""),
                 Record(3, 120, ", \"transactions\": []")) + "]");
-            service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VetraSkalappService.exe")}\" {port} key1 secret1 \"{data}\"")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true,
-            });
-            Assert.Equal("ready", service.StandardOutput.ReadLine());
+            service = Run.StandIn("VetraSkalappService.exe", $"{port} key1 secret1 \"{data}\"");
         }
 
         public void Dispose() => service.Kill();

@@ -146,10 +146,8 @@ namespace EetService
 
         static DateTimeOffset Date(XmlElement element, string attribute)
         {
-            string value = element.GetAttribute(attribute);
-            if (!Regex.IsMatch(value, @"^\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}[+-]\d{2}:\d{2}$"))
-                throw new EetException(3, "Neplatna hodnota " + attribute + ": \"" + value + "\"");
-            return DateTimeOffset.Parse(value, CultureInfo.InvariantCulture);
+            Check(element, attribute, @"^\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}[+-]\d{2}:\d{2}$");
+            return DateTimeOffset.Parse(element.GetAttribute(attribute), CultureInfo.InvariantCulture);
         }
 
         static XmlElement Child(XmlElement parent, string name, string warningCode = null, string text = null)
