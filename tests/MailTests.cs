@@ -75,8 +75,9 @@ namespace DotNetLibZenbetra.Tests
             using (var server = new SmtpTestServer("smtps", port: 465))
             {
                 Assert.Equal("OK", Send(server, 1, delivery: true));
-                Assert.Equal("TLSv1.2", (string)server.Single()["tls"]);
-                Assert.Equal("NOTIFY=SUCCESS,FAILURE,DELAY", (string)server.Single()["rcpt_options"].Single());
+                var message = server.Single();
+                Assert.Equal("TLSv1.2", (string)message["tls"]);
+                Assert.Equal("NOTIFY=SUCCESS,FAILURE,DELAY", (string)message["rcpt_options"].Single());
             }
         }
 
