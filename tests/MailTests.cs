@@ -26,7 +26,7 @@ namespace DotNetLibZenbetra.Tests
         {
             using (var server = new SmtpTestServer("plain"))
             {
-                string output = Run.Client($"-mail localhost {server.Port} false 0 \"\" \"\" from@example.com \"Jan Žlutý\" reply@example.com \"to@example.com; to2@example.com\" cc@example.com bcc@example.com \"Předmět: řeřicha\" \"Tělo zprávy: úžasné ěščřžýáíé\" \"\" \"\" \"\" false true");
+                string output = Run.Client($"-mail localhost {server.Port} false 0 \"\" \"\" from@example.com \"Jan Žlutý\" reply@example.com \"to@example.com;; to2@example.com; \" cc@example.com bcc@example.com \"Předmět: řeřicha\" \"Tělo zprávy: úžasné ěščřžýáíé\" \"\" \"\" \"\" false true");
                 Assert.Equal("OK", output.Trim());
                 var message = server.Single();
                 var headers = message["headers"];

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace DotNetLibZenbetra.Tests
@@ -23,7 +24,8 @@ namespace DotNetLibZenbetra.Tests
             File.WriteAllText(data, "[" + string.Join(",",
                 Record(1, 2, ", \"transactions\": [{\"weight\": 6, \"bank\": 1}, {\"weight\": 7, \"bank\": 2}]"),
                 Record(2, 3, ""),
-                Record(3, 120, ", \"transactions\": []")) + "]");
+                Record(3, 120, ", \"transactions\": []"),
+                Record(4, 4, ", \"transactions\": []")) + "]");
             service = Run.StandIn("VetraSkalappService.exe", $"{port} key1 secret1 \"{data}\"");
         }
 
@@ -33,15 +35,17 @@ namespace DotNetLibZenbetra.Tests
         public void RecordsCreatedInTheLastMinutesBecomeTheCsv()
         {
             string[] lines = DLL.DotNetLibZenbetra.GetVetraSkalappCSV($"http://127.0.0.1:{port}", "key1", "secret1", 10).Split(new[] { "\r\n" }, StringSplitOptions.None);
-            Assert.Equal(4, lines.Length);
+            Assert.Equal(5, lines.Length);
             Assert.StartsWith("uid;id;client-id;client-name;device_serial_number;device_name;material;", lines[0]);
             Assert.EndsWith(";transactions-is_cancelled;transactions-lat;transactions-lon", lines[0]);
             Assert.StartsWith("\"1\";\"1\";\"7\";\"Klient- s.r.o.\";\"VS-1\";\"Váha\";\"Písek\";", lines[1]);
             Assert.Contains($";\"6;7\";\"1;2\";\"0;0\";\"0;0\";\"0;0\"", lines[1]);
-            // A record without transactions leaves out the six transaction columns.
+            // A record without transactions, or with an empty list, leaves out the six transaction
+            // columns.
             Assert.StartsWith("\"2\";\"2\";", lines[2]);
-            Assert.Equal(36, lines[2].Split(new[] { "\";" }, StringSplitOptions.None).Length - 1);
-            Assert.Equal("", lines[3]);
+            Assert.StartsWith("\"4\";\"4\";", lines[3]);
+            Assert.All(lines.Skip(2).Take(2), line => Assert.Equal(36, line.Split(new[] { "\";" }, StringSplitOptions.None).Length - 1));
+            Assert.Equal("", lines[4]);
         }
 
         [Fact]

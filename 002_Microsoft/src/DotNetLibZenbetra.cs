@@ -102,10 +102,9 @@ public class DotNetLibZenbetra
             emailToSend.AttachedFiles = new List<String>();
             if (!String.IsNullOrEmpty(attachedFiles))
             {
-                // Entries are taken exactly as split, without trimming or skipping empties. A
-                // trailing ';' therefore adds an empty path, and creating that attachment throws.
+                // Entries are trimmed and blank ones, such as one after a trailing ';', are skipped.
                 foreach (String file in attachedFiles.Split(new Char[] { ';' }))
-                    emailToSend.AttachedFiles.Add(file);
+                    if (!String.IsNullOrWhiteSpace(file)) emailToSend.AttachedFiles.Add(file.Trim());
             }
             emailToSend.AttachedFolderFilesZip = attachedFolderFilesZip;
             emailToSend.AttachedFolderFilesZipPassword = attachedFolderFilesZipPassword;
@@ -228,7 +227,7 @@ public class DotNetLibZenbetra
             mail.Subject = emailToSend.Subject;
             mail.Body = emailToSend.Body;
 
-            SmtpClient smtpClient = new SmtpClient();
+            using SmtpClient smtpClient = new SmtpClient();
             smtpClient.Host = emailToSend.SmtpClient.server;
             smtpClient.Port = emailToSend.SmtpClient.serverPort;
             smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -361,7 +360,7 @@ public class DotNetLibZenbetra
                 Height = height,
                 Width = width
             };
-            var result = barcodeWriter.Write(textToConvert);
+            using var result = barcodeWriter.Write(textToConvert);
 
             result.Save(outputJPEGFilePath, format);
         }
@@ -570,7 +569,7 @@ public class DotNetLibZenbetra
         if (!String.IsNullOrEmpty(emails))
         {
             foreach (String mail in emails.Split(new Char[] { ';' }))
-                retVal.Add(new DotNetEmailAddress(mail.Trim(), String.Empty));
+                if (!String.IsNullOrWhiteSpace(mail)) retVal.Add(new DotNetEmailAddress(mail.Trim(), String.Empty));
         }
         return retVal;
     }

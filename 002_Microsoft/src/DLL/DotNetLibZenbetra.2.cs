@@ -146,9 +146,9 @@ namespace DLL
                 email.AttachedFiles = new List<string>();
                 if (!string.IsNullOrEmpty(attachedFiles))
                 {
-                    foreach (string attachedFile in attachedFiles.Split(';'))
+                    foreach (string attachedFile in attachedFiles.Split(';').Where(f => !string.IsNullOrWhiteSpace(f)))
                     {
-                        email.AttachedFiles.Add(attachedFile);
+                        email.AttachedFiles.Add(attachedFile.Trim());
                     }
                 }
                 email.AttachedFolderFilesZip = attachedFolderFilesZip;
@@ -257,11 +257,10 @@ namespace DLL
             {
                 email.From = new System.Net.Mail.MailAddress(emailToSend.From.email, emailToSend.From.name);
 
-                if (emailToSend.ReplyTo != null)
+                if (emailToSend.ReplyTo != null && !string.IsNullOrEmpty(emailToSend.ReplyTo.email))
                 {
                     // The ReplyTo object is always non-null when called from SendMail. An empty
-                    // replyToEmail makes MailAddress throw here, so callers must pass a reply
-                    // address.
+                    // replyToEmail leaves Reply-To out, as on the implicit-SSL path.
                     email.ReplyTo = new MailAddress(emailToSend.ReplyTo.email);
                 }
 
@@ -289,7 +288,7 @@ namespace DLL
                 email.Subject = emailToSend.Subject;
                 email.Body = emailToSend.Body;
 
-                SmtpClient smtpClient = new SmtpClient();
+                using SmtpClient smtpClient = new SmtpClient();
                 smtpClient.Host = emailToSend.SmtpClient.server;
                 smtpClient.Port = emailToSend.SmtpClient.serverPort;
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -449,7 +448,7 @@ namespace DLL
 
                 };
 
-                var result = qrWriter.Write(textToConvert);
+                using var result = qrWriter.Write(textToConvert);
 
                 result.Save(outputImagePath, imageFormat);
             }
@@ -741,9 +740,8 @@ namespace DLL
 
             if (!string.IsNullOrEmpty(emails))
             {
-                // An empty segment, such as one from a trailing ';', still becomes an entry with
-                // an empty email. MailAddress then rejects it at send time.
-                foreach (string email in emails.Split(';'))
+                // Blank segments, such as one after a trailing ';', are skipped.
+                foreach (string email in emails.Split(';').Where(e => !string.IsNullOrWhiteSpace(e)))
                 {
                     toEmail.Add(new DotNetEmailAddress(email.Trim(), ""));
                 }

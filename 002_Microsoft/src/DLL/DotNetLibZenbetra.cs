@@ -167,11 +167,11 @@ namespace DLL
                 myMail.AttachedFiles = new List<string>();
                 if (!string.IsNullOrEmpty(attachedFiles))
                 {
-                    // Entries are not trimmed and empty ones are kept, e.g. "a.pdf;" yields
-                    // "a.pdf" and "".
+                    // Entries are trimmed and blank ones are skipped, e.g. "a.pdf; " yields
+                    // "a.pdf" alone.
                     string[] splitAttachedFiles = attachedFiles.Split(';');
-                    foreach (string attachFile in splitAttachedFiles)
-                        myMail.AttachedFiles.Add(attachFile);
+                    foreach (string attachFile in splitAttachedFiles.Where(f => !string.IsNullOrWhiteSpace(f)))
+                        myMail.AttachedFiles.Add(attachFile.Trim());
                 }
                 myMail.AttachedFolderFilesZip = attachedFolderFilesZip;
                 myMail.AttachedFolderFilesZipPassword = attachedFolderFilesZipPassword;
@@ -353,7 +353,7 @@ namespace DLL
         {
             using (MailMessage mail = BuildMailMessage(emailToSend))
             {
-                SmtpClient sc = new SmtpClient();
+                using SmtpClient sc = new SmtpClient();
                 sc.Host = emailToSend.SmtpClient.server;
                 sc.Port = emailToSend.SmtpClient.serverPort;
                 sc.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
@@ -450,7 +450,7 @@ namespace DLL
                 barcodeWriter.Format = BarcodeFormat;
                 barcodeWriter.Options = new ZXing.Common.EncodingOptions { Width = iWidth, Height = iHeight };
 
-                var bitmap = barcodeWriter.Write(textToConvert);
+                using var bitmap = barcodeWriter.Write(textToConvert);
                 // Saved as JPEG regardless of the file name's extension.
                 bitmap.Save(OutputFileName, OutputImageFormat);
             }
@@ -682,7 +682,7 @@ namespace DLL
             if (!string.IsNullOrEmpty(emails))
             {
                 string[] summands = emails.Split(';');
-                foreach (string summand in summands)
+                foreach (string summand in summands.Where(s => !string.IsNullOrWhiteSpace(s)))
                 {
                     dotMails.Add(new DotNetEmailAddress(summand.Trim(), ""));
                 }
@@ -713,10 +713,12 @@ namespace DLL
                     var nwCredential = new NetworkCredential(userName, userPassword);
                     var handler = new HttpClientHandler { Credentials = nwCredential };
 
+                    client.Dispose();
                     client = new HttpClient(handler);
                     client.Timeout = TimeSpan.FromSeconds(2);
                 }
 
+                using (client)
                 using (var imageReader = await client.GetStreamAsync(imageUrl))
                 {
                     var memoryStream = new MemoryStream();

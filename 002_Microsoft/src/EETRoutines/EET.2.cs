@@ -23,6 +23,7 @@ namespace EETRoutines
             string pouzit_zboz1, string pouzit_zboz2, string pouzit_zboz3, string urceno_cerp_zuct, string cerp_zuct)
         {
             string retVal = string.Empty;
+            CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
             try
             {
                 // Amounts are rewritten to use this culture's decimal separator, so decimal.Parse
@@ -182,10 +183,14 @@ namespace EETRoutines
             }
             catch (Exception ex)
             {
-                // This switches the UI culture of the calling thread for good, and the change
-                // stays after the method returns.
+                // The calling thread gets its UI culture back in the finally block. A result that
+                // already has its INFO= gets the error text after it.
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
-                retVal += "INFO=" + System.Environment.NewLine + ex.Message + " || " + (ex.InnerException != null ? ex.InnerException.ToString() : "");
+                retVal += (retVal.Contains("INFO=") ? "" : "INFO=") + System.Environment.NewLine + ex.Message + " || " + (ex.InnerException != null ? ex.InnerException.ToString() : "");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
             }
             return retVal;
         }
@@ -205,6 +210,7 @@ namespace EETRoutines
                 X509Certificate2 cert = enumerator.Current;
                 retVal += $"Subject=\"{cert.Subject}\";ValidTo=\"{cert.NotAfter}\";Thumbprint=\"{cert.Thumbprint}\"{System.Environment.NewLine}";
             }
+            store.Close();
             return retVal;
         }
     }

@@ -47,6 +47,10 @@ namespace EETRoutines
         /// Same character set as id_pokl, but up to 25 characters.
         /// </summary>
         private static readonly Regex RxPoradCis = new Regex(@"^[0-9a-zA-Z\.,:;/#\-_ ]{1,25}$", RegexOptions.CultureInvariant);
+        /// <summary>
+        /// An ISO date starts with the year, e.g. "2016-09-01 15:18:50".
+        /// </summary>
+        private static readonly Regex RxIsoDatum = new Regex(@"^\s*[0-9]{4}-", RegexOptions.CultureInvariant);
 
         ////////////////
         // Static Methods
@@ -101,6 +105,7 @@ namespace EETRoutines
             // no file is written for it.
             string requestXml = null;
             string responseXml = null;
+            CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
 
             // Every exception is returned as a KOD="-2000" result string and never rethrown. This
             // covers validation, certificate, size and network errors.
@@ -251,6 +256,7 @@ namespace EETRoutines
             }
             finally
             {
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
                 // Archivace odeslane i obdrzene XML zpravy
                 SaveXmls(saveXMLsTo, requestXml, responseXml);
             }
@@ -654,10 +660,10 @@ namespace EETRoutines
         private static DateTimeOffset ParseDateTime(string value, string name)
         {
             DateTimeOffset result;
-            // The invariant culture is tried first, so ISO forms parse the same on every machine.
-            // The current culture is only a fallback, e.g. for "1.9.2016 15:18". An explicit
-            // offset in the input is kept.
-            if (DateTimeOffset.TryParse(value ?? "", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out result))
+            // The invariant culture takes ISO forms, so they parse the same on every machine. Other
+            // forms, e.g. "1.9.2016 15:18", take the current culture, as the invariant one would
+            // read them month first. An explicit offset in the input is kept.
+            if (RxIsoDatum.IsMatch(value ?? "") && DateTimeOffset.TryParse(value ?? "", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out result))
             {
                 return result;
             }

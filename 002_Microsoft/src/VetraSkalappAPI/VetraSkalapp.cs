@@ -123,9 +123,9 @@ namespace VetraSkalappAPI
                     outStr += $"\"{record.created_at}\";";
                     outStr += $"\"{record.range_start_at}\";";
 
-                    // Without transactions, the six transaction columns are omitted from this row
-                    // entirely.
-                    if (record.transactions != null)
+                    // Without transactions, none or an empty list, the six transaction columns are
+                    // omitted from this row entirely.
+                    if (record.transactions != null && record.transactions.Length > 0)
                     {
 
                         // Each transaction column collects the values of all transactions into one
@@ -190,18 +190,22 @@ namespace VetraSkalappAPI
             string timestamp = Convert.ToString((int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
             string signatureRequest = GetHMAC(secret, "GET", urlLogic, timestamp);
 
-            HttpClient client = new HttpClient();
-            // This setting is process-wide and affects every ServicePointManager connection, not
-            // just this client.
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-            client.DefaultRequestHeaders.Add("X-ID", key);
-            client.DefaultRequestHeaders.Add("X-AUTHORIZATION", signatureRequest);
-            client.DefaultRequestHeaders.Add("X-AUTHORIZATION-TIMESTAMP", timestamp);
+            using (HttpClient client = new HttpClient())
+            {
+                // This setting is process-wide and affects every ServicePointManager connection,
+                // not just this client.
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+                client.DefaultRequestHeaders.Add("X-ID", key);
+                client.DefaultRequestHeaders.Add("X-AUTHORIZATION", signatureRequest);
+                client.DefaultRequestHeaders.Add("X-AUTHORIZATION-TIMESTAMP", timestamp);
 
-            HttpResponseMessage response = await client.GetAsync(uriRequest);
-            string outStr = await response.Content.ReadAsStringAsync();
+                using (HttpResponseMessage response = await client.GetAsync(uriRequest))
+                {
+                    string outStr = await response.Content.ReadAsStringAsync();
 
-            return outStr;
+                    return outStr;
+                }
+            }
         }
 
         /// <summary>
