@@ -195,18 +195,38 @@ namespace DotNetLibZenbetra.Tests
         }
 
         [Fact]
+        public void ErrorsLoggedByAReaderThreadDuringCommitsAllReachEzprotokol()
+        {
+            Start();
+            var reader = new Thread(() =>
+            {
+                for (int i = 0; i < 500; i++, Thread.Sleep(1))
+                    Helper.LogToDB($"Chyba ctecky {i}");
+            });
+            reader.Start();
+            while (reader.IsAlive)
+                Assert.True(Helper.CommitQueuedUpdatesToDB());
+            Assert.True(Helper.CommitQueuedUpdatesToDB());
+            Assert.Equal(500, Convert.ToInt32(Rows("SELECT COUNT(DISTINCT TEXT) FROM EZPROTOKOL").Single()[0]));
+            Assert.Empty(Helper._LogToFileErrors);
+        }
+
+        [Fact]
         public void AFailedCommitMovesTheQueueToTheErrorFile()
         {
             Device d = Start();
             string logDir = $"{AppDomain.CurrentDomain.BaseDirectory}/{KartyReleSettings.Default.ErrorLogDir}";
             Directory.CreateDirectory(logDir);
+            File.Delete($"{logDir}/{DateTime.Now:yyyy-MM-dd}.log");
             Helper.LogToDB("Zaznam pred chybou");
             Helper.LogCardUsage(d, new string('9', 30), false);
             Assert.False(Helper.CommitQueuedUpdatesToDB());
             Assert.Empty(Helper._DBUpdateQueue);
+            // MainWindow writes the file queue after each commit.
+            Assert.True(Helper.LogQueueToFile());
             Assert.True(Helper.LogQueueToFile());
             string log = File.ReadAllText($"{logDir}/{DateTime.Now:yyyy-MM-dd}.log");
-            Assert.Contains("INSERT INTO EZPROTOKOL(TEXT, DATUMACAS) VALUES('Zaznam pred chybou'", log);
+            Assert.Single(Regex.Matches(log, "INSERT INTO EZPROTOKOL\\(TEXT, DATUMACAS\\) VALUES\\('Zaznam pred chybou'"));
             Assert.Contains($"'{new string('9', 30)}'", log);
             Assert.Empty(Rows("SELECT TEXT FROM EZPROTOKOL"));
         }

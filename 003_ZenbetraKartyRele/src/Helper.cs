@@ -455,7 +455,7 @@ namespace Zenbetra.KartyRele
             // This only queues the statement. The timestamp is taken now, but nothing reaches the
             // database until CommitQueuedUpdatesToDB runs.
             string connStr = $"INSERT INTO EZPOUZITICIPU(IDEXTERNIZARIZENI, KODKARTY, POVOLENOPOUZITI, DATUMACAS) VALUES ({device.Id}, '{EscapeSql(cardNumber)}', '{(cardActive ? "A" : "N")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
-            _DBUpdateQueue.Add(connStr);
+            lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
             }
             catch (Exception ex)
             {
@@ -497,12 +497,13 @@ namespace Zenbetra.KartyRele
                                 }
                                 else
                                     connStr = $"INSERT INTO EZSTAV(IDEXTERNIZARIZENI,  STAVZARIZENI, DATUMACASTESTOVANI) VALUES({d.Id}, '{EscapeSql(d.RelayState)}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
+                                reader.Close();
 
                                 // Both UPDATE and INSERT are queued only for a connected device
                                 // whose state differs from the previous one. Unchanged or offline
                                 // devices write nothing.
                                 if (d.Connected && d.RelayStatePrevious != d.RelayState)
-                                    _DBUpdateQueue.Add(connStr);
+                                    lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
 
 
                             }
@@ -574,7 +575,7 @@ namespace Zenbetra.KartyRele
                 str = message.Substring(0, 999);
 
             string connStr = $"INSERT INTO EZPROTOKOL(TEXT, DATUMACAS) VALUES('{str.Replace("'", "\"")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
-            _DBUpdateQueue.Add(connStr);
+            lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
         }
 
         /// <summary>
@@ -584,48 +585,53 @@ namespace Zenbetra.KartyRele
         /// </summary>
         public static bool CommitQueuedUpdatesToDB()
         { 
-            try
+            // Reader threads queue their errors at any time, so the queue is held until the
+            // commit is done and nothing queued meanwhile is cleared unwritten.
+            lock (_DBUpdateQueue)
             {
-                using (FbConnection conn = DBCreateConnection(_Settings.DBConnectionString))
+                try
                 {
-                    FbTransaction transaction = conn.BeginTransaction();
-                    try
+                    using (FbConnection conn = DBCreateConnection(_Settings.DBConnectionString))
                     {
-                        if (_DBUpdateQueue != null && _DBUpdateQueue.Count > 0)
+                        FbTransaction transaction = conn.BeginTransaction();
+                        try
                         {
-                            // Iterating over a snapshot means the foreach is not broken when the
-                            // list changes during the loop.
-                            foreach (string query in _DBUpdateQueue.ToList())
+                            if (_DBUpdateQueue != null && _DBUpdateQueue.Count > 0)
                             {
-                                using (FbCommand cmd = new FbCommand(query, conn, transaction))
+                                // Iterating over a snapshot means the foreach is not broken when
+                                // the list changes during the loop.
+                                foreach (string query in _DBUpdateQueue.ToList())
                                 {
-                                    cmd.ExecuteNonQuery();
+                                    using (FbCommand cmd = new FbCommand(query, conn, transaction))
+                                    {
+                                        cmd.ExecuteNonQuery();
+                                    }
                                 }
                             }
+                            transaction.Commit();
+                            // The queue is cleared only after a successful commit.
+                            _DBUpdateQueue.Clear();
                         }
-                        transaction.Commit();
-                        // The queue is cleared only after a successful commit.
-                        _DBUpdateQueue.Clear();
-                    }
-                    catch (Exception)
-                    {
-                        transaction.Rollback();
-                        foreach (string query in _DBUpdateQueue.ToList())
+                        catch (Exception)
                         {
-                            _LogToFileErrors.Add(query);
+                            transaction.Rollback();
+                            foreach (string query in _DBUpdateQueue.ToList())
+                            {
+                                _LogToFileErrors.Add(query);
+                            }
+                            _DBUpdateQueue.Clear();
+                            return false;
                         }
-                        _DBUpdateQueue.Clear();
-                        return false;
                     }
                 }
-            }
-            catch (Exception)
-            {
-                foreach (string query in _DBUpdateQueue.ToList())
+                catch (Exception)
                 {
-                    _LogToFileErrors.Add(query);
+                    foreach (string query in _DBUpdateQueue.ToList())
+                    {
+                        _LogToFileErrors.Add(query);
+                    }
+                    _DBUpdateQueue.Clear();
                 }
-                _DBUpdateQueue.Clear();
             }
             return true;
 
@@ -642,6 +648,7 @@ namespace Zenbetra.KartyRele
                         // There is one file per day under ErrorLogDir. Each entry is written as
                         // its own block with a timestamp header.
                         string logFile = $"{AppDomain.CurrentDomain.BaseDirectory}/{Properties.Settings.Default.ErrorLogDir}/{DateTime.Now.ToString("yyyy-MM-dd")}.log";
+                        Directory.CreateDirectory(Path.GetDirectoryName(logFile));
                         using (StreamWriter w = File.AppendText(logFile))
                         {
                             w.WriteLine("-----------------------------------");
@@ -650,6 +657,8 @@ namespace Zenbetra.KartyRele
                             w.WriteLine(str);
                             w.WriteLine();
                         }
+                        // A written entry leaves the queue, so the next call doesn't write it again.
+                        _LogToFileErrors.Remove(str);
                     }
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -19,7 +18,6 @@ namespace Zenbetra.KartyRele
         {
             InitializeComponent();
             Helper.CheckIfSingleInstanceApplication();
-            Directory.CreateDirectory($"{AppDomain.CurrentDomain.BaseDirectory}/{Settings.Default.ErrorLogDir}");
 
             Helper._Settings = new Classes.Settings { DBConnectionString = Helper.GetParamFromVahaIniFile("ConnectionString") };
             Helper._Devices = Helper.GetListOfDevices();
@@ -108,14 +106,10 @@ namespace Zenbetra.KartyRele
             CommitQueues();
         }
 
-        /// <summary>
-        /// LogQueueToFile writes the whole file queue each time, so it is emptied once written.
-        /// </summary>
         private static void CommitQueues()
         {
             Helper.CommitQueuedUpdatesToDB();
-            if (Helper.LogQueueToFile())
-                Helper._LogToFileErrors.Clear();
+            Helper.LogQueueToFile();
         }
     }
 }
