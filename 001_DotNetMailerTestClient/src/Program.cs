@@ -23,12 +23,12 @@ namespace DotNetMailerTestClient {
                 // "False" in any case and throws otherwise, as Convert.ToInt32 does on
                 // non-numbers.
                 if (args.Length == 20) {
-                    int port = 25; int.TryParse(args[2], out port);
+                    int port; if (!int.TryParse(args[2], out port)) port = 25;
                     Console.WriteLine(DLL.DotNetLibZenbetra.SendMail(false, args[1], port, Convert.ToBoolean(args[3]), Convert.ToInt32(args[4]), args[5], args[6], args[7], args[8], args[9], args[10], args[11], args[12], args[13], args[14], args[15], args[16], args[17], Convert.ToBoolean(args[18]), Convert.ToBoolean(args[19])));
                 } else Console.WriteLine("Expected 19 arguments!");
             } else if (args[0] == "-qr") {
                 if (args.Length == 4) {
-                    int size = 200; int.TryParse(args[2], out size);
+                    int size; if (!int.TryParse(args[2], out size)) size = 200;
                     Console.WriteLine(DLL.DotNetLibZenbetra.GenerateQRCode(args[1], size, args[3]));
                 } else Console.WriteLine("Expected 3 arguments! (-qr textToConvert outputPNGFFileSize outputPNGFilePath)");
             } else if (args[0] == "-pdf") {
