@@ -76,12 +76,9 @@ namespace Zenbetra.KartyRele
                         // returned hex is always length * 2 characters.
                         data = new byte[length];
 
-                        String responseData = String.Empty;
-                        Int32 bytes = stream.Read(data, 0, data.Length);
+                        stream.Read(data, 0, data.Length);
 
-                        responseData = ByteArrayToString(data);
-
-                        return responseData;
+                        return ByteArrayToString(data);
                     }
                     
                 }
@@ -147,10 +144,9 @@ namespace Zenbetra.KartyRele
 
                                     data = new byte[length];
 
-                                    String responseData = String.Empty;
-                                    Int32 bytes = stream.Read(data, 0, data.Length);
+                                    stream.Read(data, 0, data.Length);
 
-                                    responseData = ByteArrayToString(data);
+                                    string responseData = ByteArrayToString(data);
 
                                     Console.WriteLine(responseData);
                                     // Card frames are matched by their trailing hex digits. "03"
@@ -202,9 +198,7 @@ namespace Zenbetra.KartyRele
         public static string SwitchRelay(Classes.Device device, string command)
         {
             // A relay answer is read as 9 bytes, which gives an 18-character hex string.
-            string retVal = TCPWriteRead(device.Host, device.PortRelay, 9, command);
-            
-            return retVal;
+            return TCPWriteRead(device.Host, device.PortRelay, 9, command);
             
         }
 
@@ -325,8 +319,7 @@ namespace Zenbetra.KartyRele
                     if (String.IsNullOrEmpty(param))
                         throw new Exception($"Parametr {paramName} v {Properties.Settings.Default.VahaIniFile} nenalezen!");
 
-                    String retVal = param.Substring(paramName.Length + 1);
-                    return retVal;
+                    return param.Substring(paramName.Length + 1);
                 }
                 else
                 {
@@ -432,10 +425,10 @@ namespace Zenbetra.KartyRele
                             smtpSettings.UserPassword = reader[5].ToString();
                             // Only "A" means true. Any other value, including an empty one, means
                             // false.
-                            smtpSettings.EnableSSL = reader[6].ToString() == "A" ? true : false;
-                            smtpSettings.UseDefaultCredentials = reader[7].ToString() == "A" ? true : false;
-                            smtpSettings.RequestReadReceipt = reader[8].ToString() == "A" ? true : false;
-                            smtpSettings.RequestDelivery = reader[9].ToString() == "A" ? true : false;
+                            smtpSettings.EnableSSL = reader[6].ToString() == "A";
+                            smtpSettings.UseDefaultCredentials = reader[7].ToString() == "A";
+                            smtpSettings.RequestReadReceipt = reader[8].ToString() == "A";
+                            smtpSettings.RequestDelivery = reader[9].ToString() == "A";
                         }
 
                     }
@@ -454,8 +447,8 @@ namespace Zenbetra.KartyRele
             try { 
             // This only queues the statement. The timestamp is taken now, but nothing reaches the
             // database until CommitQueuedUpdatesToDB runs.
-            string connStr = $"INSERT INTO EZPOUZITICIPU(IDEXTERNIZARIZENI, KODKARTY, POVOLENOPOUZITI, DATUMACAS) VALUES ({device.Id}, '{EscapeSql(cardNumber)}', '{(cardActive ? "A" : "N")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
-            lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
+            string statement = $"INSERT INTO EZPOUZITICIPU(IDEXTERNIZARIZENI, KODKARTY, POVOLENOPOUZITI, DATUMACAS) VALUES ({device.Id}, '{EscapeSql(cardNumber)}', '{(cardActive ? "A" : "N")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
+            lock (_DBUpdateQueue) _DBUpdateQueue.Add(statement);
             }
             catch (Exception ex)
             {
@@ -477,7 +470,7 @@ namespace Zenbetra.KartyRele
                             using (FbCommand cmd = new FbCommand(sql, conn))
                             { 
                                 FbDataReader reader = cmd.ExecuteReader();
-                                string connStr="";
+                                string statement = "";
                                 if (reader.Read())
                                 { 
                                     string emailResult = string.Empty;
@@ -493,17 +486,17 @@ namespace Zenbetra.KartyRele
                                     // The ODESLANEMAIL column gets the recipient address on
                                     // success, the error text on failure, or an empty string when
                                     // no email was due.
-                                    connStr = $"UPDATE EZSTAV SET STAVZARIZENI='{EscapeSql(d.RelayState)}', DATUMACASTESTOVANI='{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}', ODESLANEMAIL='{EscapeSql(emailResult)}' WHERE IDEXTERNIZARIZENI={d.Id}";
+                                    statement = $"UPDATE EZSTAV SET STAVZARIZENI='{EscapeSql(d.RelayState)}', DATUMACASTESTOVANI='{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}', ODESLANEMAIL='{EscapeSql(emailResult)}' WHERE IDEXTERNIZARIZENI={d.Id}";
                                 }
                                 else
-                                    connStr = $"INSERT INTO EZSTAV(IDEXTERNIZARIZENI,  STAVZARIZENI, DATUMACASTESTOVANI) VALUES({d.Id}, '{EscapeSql(d.RelayState)}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
+                                    statement = $"INSERT INTO EZSTAV(IDEXTERNIZARIZENI,  STAVZARIZENI, DATUMACASTESTOVANI) VALUES({d.Id}, '{EscapeSql(d.RelayState)}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
                                 reader.Close();
 
                                 // Both UPDATE and INSERT are queued only for a connected device
                                 // whose state differs from the previous one. Unchanged or offline
                                 // devices write nothing.
                                 if (d.Connected && d.RelayStatePrevious != d.RelayState)
-                                    lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
+                                    lock (_DBUpdateQueue) _DBUpdateQueue.Add(statement);
 
 
                             }
@@ -574,8 +567,8 @@ namespace Zenbetra.KartyRele
             if (str.Length > 999)
                 str = message.Substring(0, 999);
 
-            string connStr = $"INSERT INTO EZPROTOKOL(TEXT, DATUMACAS) VALUES('{str.Replace("'", "\"")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
-            lock (_DBUpdateQueue) _DBUpdateQueue.Add(connStr);
+            string statement = $"INSERT INTO EZPROTOKOL(TEXT, DATUMACAS) VALUES('{str.Replace("'", "\"")}', '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}')";
+            lock (_DBUpdateQueue) _DBUpdateQueue.Add(statement);
         }
 
         /// <summary>

@@ -657,7 +657,7 @@ namespace DLL
         /// </summary>
         private static string returnError(string exStr, Exception ex)
         {
-            string str = (ex != null) ? "" + string.Format("{0} {1}{1} {2} -------------- {3} -------------- {4} -------------- {5}", exStr, Environment.NewLine, DateTime.Now, ex.Message, ex.InnerException, ex.StackTrace) : exStr;
+            string str = (ex != null) ? string.Format("{0} {1}{1} {2} -------------- {3} -------------- {4} -------------- {5}", exStr, Environment.NewLine, DateTime.Now, ex.Message, ex.InnerException, ex.StackTrace) : exStr;
 
             //vytvor log file pokud posleme volani se stringem
             System.IO.File.WriteAllText(LOGPATH, str);
@@ -681,10 +681,10 @@ namespace DLL
 
             if (!string.IsNullOrEmpty(emails))
             {
-                string[] summands = emails.Split(';');
-                foreach (string summand in summands.Where(s => !string.IsNullOrWhiteSpace(s)))
+                string[] addresses = emails.Split(';');
+                foreach (string address in addresses.Where(s => !string.IsNullOrWhiteSpace(s)))
                 {
-                    dotMails.Add(new DotNetEmailAddress(summand.Trim(), ""));
+                    dotMails.Add(new DotNetEmailAddress(address.Trim(), ""));
                 }
             }
             return dotMails;

@@ -228,7 +228,7 @@ namespace EETRoutines
                 // archives it.
                 if (encodedBytes > MaxMessageBytes)
                 {
-                    throw new InvalidOperationException("Datova zprava ma " + encodedBytes.ToString() + " bajtu a presahuje limit EET (12 kB).");
+                    throw new InvalidOperationException("Datova zprava ma " + encodedBytes + " bajtu a presahuje limit EET (12 kB).");
                 }
 
                 ////////////////////////
@@ -275,10 +275,8 @@ namespace EETRoutines
             store.Open(OpenFlags.ReadOnly);
             try
             {
-                X509Certificate2Enumerator enumerator = store.Certificates.GetEnumerator();
-                while (enumerator.MoveNext())
+                foreach (X509Certificate2 cert in store.Certificates)
                 {
-                    X509Certificate2 cert = enumerator.Current;
                     // One line per certificate. The Thumbprint value can be passed to OdesliTrzbu
                     // as certThumbprint.
                     result.AppendFormat("Subject=\"{0}\";ValidTo=\"{1}\";Thumbprint=\"{2}\"{3}", cert.Subject, cert.NotAfter, cert.Thumbprint, Environment.NewLine);
@@ -599,10 +597,8 @@ namespace EETRoutines
                 {
                     store.Open(OpenFlags.ReadOnly);
 
-                    X509Certificate2Enumerator enumerator = store.Certificates.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    foreach (X509Certificate2 cert in store.Certificates)
                     {
-                        X509Certificate2 cert = enumerator.Current;
                         if (cert.Thumbprint != null && cert.Thumbprint.ToLowerInvariant() == thumbprint)
                         {
                             // A matching certificate without a private key ends the search with an

@@ -22,7 +22,7 @@ namespace VetraSkalappAPI
             // Task.Run moves the async call onto the thread pool, so .Result does not wait on the
             // caller's synchronization context. Failures surface as an AggregateException. JSON
             // nulls are skipped and leave property defaults (0 or null).
-            VetraSkalappData requestObj = JsonConvert.DeserializeObject<VetraSkalappData>(Task.Run(async () =>
+            VetraSkalappData responseData = JsonConvert.DeserializeObject<VetraSkalappData>(Task.Run(async () =>
             {
                 return await GetVetraSkalappRequest(uri, key, secret, getLastRecordsFromMinutes);
             }).Result
@@ -30,7 +30,7 @@ namespace VetraSkalappAPI
              {
                  NullValueHandling = NullValueHandling.Ignore
              });
-            if (requestObj != null)
+            if (responseData != null)
             {
 
                 outStr += "uid;";
@@ -80,7 +80,7 @@ namespace VetraSkalappAPI
 
                 outStr += "\r\n";
 
-                foreach (Record record in requestObj.records)
+                foreach (Record record in responseData.records)
                 {
 
                     // Each field is quoted and followed by ';'. Floats and DateTimes use the
@@ -160,13 +160,12 @@ namespace VetraSkalappAPI
                         
                         if (transactions_lon == null) transactions_lon = "";
                         outStr +=
-                        $"" +
-                        $"{transactions_created_at}" +
-                        $"{transactions_weight}" +
-                        $"{transactions_bank}" +
-                        $"{transactions_is_cancelled}" +
-                        $"{transactions_lat}" +
-                        $"{transactions_lon}";
+                        transactions_created_at +
+                        transactions_weight +
+                        transactions_bank +
+                        transactions_is_cancelled +
+                        transactions_lat +
+                        transactions_lon;
                     }
 
                     outStr += "\r\n";
@@ -182,13 +181,13 @@ namespace VetraSkalappAPI
             // The query asks for records created within the last N minutes, in UTC. For N=5 at
             // 12:00:00 the value is 11:55:00. This path and query, not the host, is what gets
             // signed, so it must match the request exactly.
-            string urlLogic = $"/api/record/?created_at_from={DateTime.UtcNow.AddMinutes(getLastRecordsFromMinutes * (-1)):yyyy-MM-ddTHH:mm:ss}";
+            string pathAndQuery = $"/api/record/?created_at_from={DateTime.UtcNow.AddMinutes(getLastRecordsFromMinutes * (-1)):yyyy-MM-ddTHH:mm:ss}";
 
-            string uriRequest = uri + urlLogic;
+            string uriRequest = uri + pathAndQuery;
             // Unix time in whole seconds, for example 1700000000. The same string is both signed
             // and sent in a header, so both must use this one value.
             string timestamp = Convert.ToString((int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
-            string signatureRequest = GetHMAC(secret, "GET", urlLogic, timestamp);
+            string signatureRequest = GetHMAC(secret, "GET", pathAndQuery, timestamp);
 
             using (HttpClient client = new HttpClient())
             {
@@ -201,9 +200,7 @@ namespace VetraSkalappAPI
 
                 using (HttpResponseMessage response = await client.GetAsync(uriRequest))
                 {
-                    string outStr = await response.Content.ReadAsStringAsync();
-
-                    return outStr;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }
@@ -223,21 +220,16 @@ namespace VetraSkalappAPI
         /// </summary>
         private static string GetHMAC(string apiSecret, string method, string uri, string timestamp)
         {
-            string secret = apiSecret;
             string message = method + "\n" + uri + "\n" + timestamp;
 
             // ASCII encoding turns any non-ASCII character into '?', so the secret and path must
             // be ASCII for the signature to match.
-            byte[] secretBytes = new ASCIIEncoding().GetBytes(secret);
+            byte[] secretBytes = new ASCIIEncoding().GetBytes(apiSecret);
             byte[] messageBytes = new ASCIIEncoding().GetBytes(message);
 
             byte[] hash = new HMACSHA256(secretBytes).ComputeHash(messageBytes);
 
-            string result = string.Concat(Array.ConvertAll(hash, x => x.ToString("x2")));
-
-            var base64_hmac = Convert.ToBase64String(hash);
-
-            return base64_hmac;
+            return Convert.ToBase64String(hash);
 
         }
         class VetraSkalappData
