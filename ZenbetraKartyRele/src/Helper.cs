@@ -670,12 +670,6 @@ namespace Zenbetra.KartyRele
 
         public static void LogToErrorFile(Exception ex)
         {
-            // The directory is created here so that LogQueueToFile later finds it when it appends.
-            string logDir = $"{AppDomain.CurrentDomain.BaseDirectory}/{Properties.Settings.Default.ErrorLogDir}";
-            if (!Directory.Exists(logDir))
-            {
-                Directory.CreateDirectory(logDir);
-            }
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(ex.Message);
             sb.AppendLine(ex.StackTrace);
